@@ -1,0 +1,32 @@
+// Stand-in for the Vectrosity line renderer: a VectorLine keeps its points and style and draws nothing.
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Vectrosity
+{
+    public enum LineType { Continuous, Discrete }
+    public enum Joins { Fill, Weld, None }
+
+    public class VectorLine
+    {
+        public string name;
+        public List<Vector3> points3;
+        public float lineWidth;
+        public LineType lineType;
+        public Joins joins;
+        public Color color = Color.white;
+        public int layer;
+
+        public VectorLine(string name, List<Vector3> points, float width, LineType lineType, Joins joins)
+        {
+            this.name = name;
+            points3 = points;
+            lineWidth = width;
+            this.lineType = lineType;
+            this.joins = joins;
+        }
+
+        public void Draw3DAuto() { }
+        public void Resize(int newCount) { }
+    }
+}
