@@ -60,3 +60,6 @@ public class UIColorPicker1 : MonoBehaviour, IPointerDownHandler, IDragHandler {
 	
 
 }
+
+[System.Serializable]
+public class MyColorEvent : UnityEngine.Events.UnityEvent<Color> { }
