@@ -208,9 +208,9 @@ public class ConvertMP
             double x = int.Parse(gridref.Substring(0, gridref.Length / 2));
             double y = int.Parse(gridref.Substring(gridref.Length / 2));
 
-            // A 6-digit reference is exact to 100 m and an 8-digit one to 10 m. Half the precision
-            // is added so the point lands at the centre of that square. A 4-digit or 10-digit
-            // reference is left unchanged.
+            // A 4-digit reference is exact to 1 km, a 6-digit one to 100 m and an 8-digit one to
+            // 10 m. Half the precision is added so the point lands at the centre of that square. A
+            // 10-digit reference is left unchanged.
             switch (gridref.Length)
             {
                 case 6: // metres
@@ -227,7 +227,11 @@ public class ConvertMP
                     y += 5.0;
 
                     break;
-                case 4: // no extra
+                case 4: // kilometres
+                    x = x * 1000.0;
+                    y = y * 1000.0;
+                    x += 500.0;
+                    y += 500.0;
 
                     break;
             }

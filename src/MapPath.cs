@@ -151,11 +151,10 @@ public class MapPath
    internal float getLength()
    {
        float length = 0;
-       // With 4 points the loop adds segments 0-1 and 1-2 only.
+       // Adds every segment, e.g. 4 points give 0-1, 1-2 and 2-3.
        if (m_mapPoints.Count > 1)
        {
-         // start - two from end = last valid point
-           for(int i =1;i<m_mapPoints.Count-1;i++)
+           for(int i =1;i<m_mapPoints.Count;i++)
            {
                length += m_mapPoints[i].getDistance(m_mapPoints[i - 1]);
            }
