@@ -59,12 +59,13 @@ public abstract class AppTest : IDisposable
     protected static void RunUntil(Func<bool> condition)
     {
         Stopwatch clock = Stopwatch.StartNew();
-        while (!condition() && clock.Elapsed.TotalSeconds < 10)
+        bool done;
+        while (!(done = condition()) && clock.Elapsed.TotalSeconds < 10)
         {
             StandInHost.Frame(0.02f);
             Thread.Sleep(10);
         }
-        Assert.True(condition());
+        Assert.True(done);
     }
 
     protected static string Shown(string objectName)
