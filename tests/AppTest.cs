@@ -68,13 +68,13 @@ public abstract class AppTest : IDisposable
         Assert.True(done);
     }
 
+    /// <summary>The text of the active object of that name.</summary>
     protected static string Shown(string objectName)
     {
-        string prefix = objectName + ": ";
-        return Program.Show().Split('\n').FirstOrDefault(l => l.StartsWith(prefix))?.Substring(prefix.Length);
+        return GameObject.Find(objectName).GetComponent<UnityEngine.UI.Text>().text;
     }
 
-    protected static string InfoText { get { return GameObject.Find("InfoPanel").GetComponent<UnityEngine.UI.Text>().text; } }
+    protected static string InfoText { get { return Shown("InfoPanel"); } }
 
     public void Dispose()
     {

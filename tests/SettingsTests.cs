@@ -1,0 +1,45 @@
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+public class SettingsTests : AppTest
+{
+    [Fact]
+    public void ZoomAndPannedViewSurviveARestart()
+    {
+        Do("Controller btnZoomOut", "press Controller 360 640", "drag Controller 560 640", "release Controller");
+        Assert.False(App.Locked);
+        Start();
+        Assert.Equal(10, Store.DesiredZoom);
+        Assert.Equal(257188, App.CurrentScreenPosition.x);
+        Assert.True(App.Locked);
+    }
+
+    [Fact]
+    public void ColourPickerSetsThePathColour()
+    {
+        Do("press ColourPicker 385 80");
+        Assert.Equal(Color.green, Store.PathColour);
+        Do("drag ColourPicker 285 80");
+        Assert.Equal(Color.red, Store.PathColour);
+        Start();
+        Assert.Equal(Color.red, Store.PathColour);
+    }
+
+    [Fact]
+    public void FileSelectorOkWaitsForAPickAndInBoxCancelWritesNothing()
+    {
+        File.WriteAllText(Path.Combine(DataPath, "a.mar"), "pin^a");
+        Do("Controller btnLoadMarkers");
+        FileSelector selector = GameObject.Find("FileSelector(Clone)").GetComponent<FileSelector>();
+        Assert.Equal("a", selector.m_grid.transform.GetChild(0).GetComponent<FileSelectButton>().m_Label.text);
+        Assert.False(selector.m_btnOK.interactable);
+        Assert.Equal(20, GameObject.Find("EventSystem").GetComponent<UnityEngine.EventSystems.EventSystem>().pixelDragThreshold);
+        Do(Path.Combine(DataPath, "a.mar") + " fileSelected True");
+        Assert.True(selector.m_btnOK.interactable);
+        Do("FileSelector(Clone) btnCancelPressed", "Controller btnSaveMarkers", "InBoxText = b", "InBox(Clone) OnClickCancel");
+        Assert.Null(GameObject.Find("InBox(Clone)"));
+        Assert.Null(GameObject.Find("FileSelector(Clone)"));
+        Assert.False(File.Exists(Path.Combine(DataPath, "b.mar")));
+    }
+}
