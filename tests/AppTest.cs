@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Linq;
 using System.Net;
 using System.Threading;
 using UnityEngine;
@@ -22,7 +21,6 @@ public abstract class AppTest : IDisposable
 
     protected AppTest()
     {
-        UnityEngine.Debug.quiet = true;
         Application.persistentDataPath = DataPath;
         Controller.SDCardDir = Path.Combine(DataPath, "sdcard");
         WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + Server.Port);

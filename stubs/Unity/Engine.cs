@@ -10,8 +10,7 @@ namespace UnityEngine
 {
     public static class Debug
     {
-        public static bool quiet;
-        public static void Log(object message) { if (!quiet) Console.Error.WriteLine(message); }
+        public static void Log(object message) { Console.Error.WriteLine(message); }
         public static void LogWarning(object message) { Console.Error.WriteLine("Warning: " + message); }
         public static void LogError(object message) { Console.Error.WriteLine("Error: " + message); }
     }
@@ -156,7 +155,6 @@ namespace UnityEngine
 
         public void SetPixel(int x, int y, Color color) { m_pixels[y * width + x] = color; }
         public Color GetPixel(int x, int y) { return m_pixels[Math.Clamp(y, 0, height - 1) * width + Math.Clamp(x, 0, width - 1)]; }
-        public void Apply() { }
 
         /// <summary>Bilinear sample at normalised coordinates, texel centres at (i + 0.5) / size.</summary>
         public Color GetPixelBilinear(float u, float v)
@@ -189,20 +187,18 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
         public Rect textureRect { get; private set; }
-        public Vector2 pivot { get; private set; }
 
+        /// <summary>Keeps the size of the sprite's rect; nothing is drawn.</summary>
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
-            return new Sprite { texture = texture, textureRect = rect, pivot = pivot };
+            return new Sprite { textureRect = rect };
         }
     }
 
     /// <summary>An orthographic camera looking down the z axis, turned about z by its rotation.</summary>
     public class Camera : Behaviour
     {
-        public bool orthographic = true;
         public float orthographicSize = 5f;
 
         public Vector3 WorldToScreenPoint(Vector3 position)

@@ -152,7 +152,6 @@ namespace UnityEngine
         public Quaternion rotation = Quaternion.identity;
 
         public Transform parent { get { return m_parent; } set { SetParent(value, true); } }
-        public int childCount { get { return children.Count; } }
         public Transform GetChild(int index) { return children[index]; }
         public IEnumerator GetEnumerator() { return children.ToList().GetEnumerator(); }
 

@@ -8,7 +8,6 @@ using System.Reflection;
 
 namespace UnityEngine.Events
 {
-    public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
 
     /// <summary>
@@ -63,7 +62,6 @@ namespace UnityEngine.UI
 
     public class Graphic : Behaviour
     {
-        public Color color = Color.white;
         public RectTransform rectTransform { get { return (RectTransform)transform; } }
     }
 
@@ -107,7 +105,6 @@ namespace UnityEngine.UI
     {
         public class ToggleEvent : UnityEvent<bool> { }
         public ToggleGroup group;
-        public bool isOn;
         public ToggleEvent onValueChanged = new ToggleEvent();
     }
 }

@@ -9,21 +9,15 @@ namespace Vectrosity
 
     public class VectorLine
     {
-        public string name;
         public List<Vector3> points3;
         public float lineWidth;
-        public LineType lineType;
-        public Joins joins;
         public Color color = Color.white;
         public int layer;
 
         public VectorLine(string name, List<Vector3> points, float width, LineType lineType, Joins joins)
         {
-            this.name = name;
             points3 = points;
             lineWidth = width;
-            this.lineType = lineType;
-            this.joins = joins;
         }
 
         public void Draw3DAuto() { }
