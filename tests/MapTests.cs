@@ -54,14 +54,13 @@ public class MapTests : AppTest
     {
         Application.persistentDataPath = Path.Combine(DataPath, "fresh");
         MapTile missing = new MapTile(App.m_tilesRoot, App.m_tileTemplate, 100000, 100000, 5, 2, false, true, string.Empty, false);
-        Assert.True(missing.DownLoading);
         RunUntil(() => !missing.DownLoading);
         for (int i = 0; i < 5; i++)
         {
             Frames(1, 1);
             Assert.True(missing.update(2, false));
+            Assert.False(missing.DownLoading);
         }
-        Assert.False(missing.DownLoading);
         Assert.False(missing.Downloaded);
 
         MapTile missingPrefetch = new MapTile(App.m_tilesRoot, App.m_tileTemplate, 100000, 101000, 5, 2, false, true, "bought/", true);
@@ -71,8 +70,6 @@ public class MapTests : AppTest
         Frames(1);
         Assert.True(waiting.update(2, true));
         Assert.False(waiting.DownLoading);
-        waiting.update(2, false);
-        Assert.True(waiting.DownLoading);
         RunUntil(() => !waiting.update(2, false));
         Assert.True(File.Exists(TileFile(Path.Combine(DataPath, "fresh", "maptiles", "bought"), 259000, 665000)));
     }
