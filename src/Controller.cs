@@ -170,9 +170,15 @@ public class Controller : MonoBehaviour, IPointerDownHandler, IDragHandler, IPoi
         float cos = Mathf.Abs(Mathf.Cos(angle)), sin = Mathf.Abs(Mathf.Sin(angle));
         float halfWidth = (cos * Screen.width + sin * Screen.height) * m_dataStore.DesiredZoom / 2;
         float halfHeight = (sin * Screen.width + cos * Screen.height) * m_dataStore.DesiredZoom / 2;
+        return tilesOver(new Rect(m_currentScreenPosition.x - halfWidth, m_currentScreenPosition.y - halfHeight, 2 * halfWidth, 2 * halfHeight), span);
+    }
+
+    /// <summary>The corners of the tiles of that span that cover an area in map metres.</summary>
+    static List<Vector2> tilesOver(Rect area, int span)
+    {
         List<Vector2> tiles = new List<Vector2>();
-        for (int x = Mathf.FloorToInt((m_currentScreenPosition.x - halfWidth) / span) * span; x < m_currentScreenPosition.x + halfWidth; x += span)
-            for (int y = Mathf.FloorToInt((m_currentScreenPosition.y - halfHeight) / span) * span; y < m_currentScreenPosition.y + halfHeight; y += span)
+        for (int x = Mathf.FloorToInt(area.xMin / span) * span; x < area.xMax; x += span)
+            for (int y = Mathf.FloorToInt(area.yMin / span) * span; y < area.yMax; y += span)
                 tiles.Add(new Vector2(x, y));
         return tiles;
     }
@@ -216,10 +222,9 @@ public class Controller : MonoBehaviour, IPointerDownHandler, IDragHandler, IPoi
             m_account.DownloadTileSuccess = false;
             int span = tileSpan(layer);
             foreach (Rect r in m_account.BoughtTiles.Rects)
-                for (int x = Mathf.FloorToInt(r.xMin * 1000 / span) * span; x < r.xMax * 1000; x += span)
-                    for (int y = Mathf.FloorToInt(r.yMin * 1000 / span) * span; y < r.yMax * 1000; y += span)
-                        if (!m_prefetchTiles.Exists(t => t.Equals(x, y, layer)))
-                            m_prefetchTiles.Add(new MapTile(m_tilesRoot, m_tileTemplate, x, y, layer, level, threadcreated >= 4, m_dataStore.UseFiltering, "bought/", true));
+                foreach (Vector2 v in tilesOver(new Rect(r.x * 1000, r.y * 1000, r.width * 1000, r.height * 1000), span))
+                    if (!m_prefetchTiles.Exists(t => t.Equals(v.x, v.y, layer)))
+                        m_prefetchTiles.Add(new MapTile(m_tilesRoot, m_tileTemplate, (int)v.x, (int)v.y, layer, level, threadcreated >= 4, m_dataStore.UseFiltering, "bought/", true));
         }
         m_prefetchTiles.RemoveAll(t => !t.update(level, threadcreated >= 4));
     }
