@@ -131,12 +131,12 @@ public class Marker : MonoBehaviour, IPointerUpHandler, IPointerDownHandler, IDr
 	public void OnDrag(PointerEventData eventData)
 	{
 		// Turns the pointer movement in pixels into map units. With the compass locked, the view
-		// is rotated, so the movement is turned back by the heading.
+		// is rotated by the heading, so the movement is turned by it as well.
 		Vector3 diff = Input.mousePosition - m_lastDragPos;
 		Vector3 tmp = m_controller.ScreenSizeInWorldUnits;
 		Vector2 d = new Vector2(diff.x * tmp.x * Controller.GLOBAL_SCALE / Screen.width, diff.y * tmp.y * Controller.GLOBAL_SCALE / Screen.height);
 		if(m_controller.CompassLocked)
-			d = (Quaternion.AngleAxis(-m_controller.m_CompassController.m_heading, Vector3.forward) * d);
+			d = (Quaternion.AngleAxis(m_controller.m_CompassController.m_heading, Vector3.forward) * d);
 
 		m_srcMapPoint.Vec += d;
 

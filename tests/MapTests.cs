@@ -101,6 +101,12 @@ public class MapTests : AppTest
         Assert.Equal(160, north.x, 2);
         Assert.Equal(640, north.y, 2);
 
+        // East is up the screen, so a drag to the right moves a marker south.
+        Do("Controller btnAddMarker", "press Marker(Clone) 360 640", "drag Marker(Clone) 460 640", "release Marker(Clone)");
+        MapPoint dragged = UnityEngine.Object.FindObjectsOfType<Marker>()[0].SrcMapPoint;
+        Assert.Equal(centre.x, dragged.x, 1);
+        Assert.Equal(centre.y - 500, dragged.y, 1);
+
         Do("Controller btnCompass");
         north = App.m_3DCamera.WorldToScreenPoint(new Vector3(centre.x / 1000, (centre.y + 1000) / 1000, 0));
         Assert.Equal(360, north.x, 2);
