@@ -1,6 +1,7 @@
 // The host's part: loads the scene and runs its frames in real time. Standard input stands in for
 // the touch screen, the GPS receiver, the compass and the display, one command a line:
-//   <object> <method> [arg]    tap a button wired to that public method of a component on the object
+//   <object> <method> [arg]    tap a button wired to that public method of a component on the object;
+//                              a tap on a button that is not interactable does nothing
 //   <object> = <text>          type into the object's InputField
 //   press|drag <object> <x> <y>, release <object>    pointer events at a screen pixel
 //   gps <lat> <lon>, heading <degrees>, wait <seconds>, show, quit
@@ -101,6 +102,10 @@ public static class Program
                 .FirstOrDefault(m => m.Name == methodName && m.GetParameters().Length == (arg == null ? 0 : 1));
             if (method == null)
                 continue;
+            Button button = UnityEngine.Object.FindObjectsOfType<Button>().FirstOrDefault(b => Enumerable.Range(0, b.onClick.GetPersistentEventCount())
+                .Any(i => b.onClick.GetPersistentTarget(i) == component && b.onClick.GetPersistentMethodName(i) == methodName));
+            if (button != null && !button.interactable)
+                return button.name + " is not interactable: nothing happens\n";
             object[] args = arg == null ? null : new[] { Convert.ChangeType(arg, method.GetParameters()[0].ParameterType, CultureInfo.InvariantCulture) };
             method.Invoke(component, args);
             return string.Empty;

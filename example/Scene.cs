@@ -101,6 +101,7 @@ public static class Scene
         fileSelector.m_title = Make<Text>("FileSelectorTitle", fileSelector.gameObject);
         fileSelector.m_grid = Make<ToggleGroup>("Files", fileSelector.gameObject).gameObject;
         fileSelector.m_btnOK = Make<Button>("OK", fileSelector.gameObject);
+        fileSelector.m_btnOK.onClick.AddPersistentListener(fileSelector, "btnOKPressed");
         FileSelectButton fileButton = Make<FileSelectButton>("FileButton", prefabs);
         fileButton.gameObject.AddComponent<Toggle>().onValueChanged.AddPersistentListener(fileButton, "fileSelected");
         fileButton.m_Label = Make<Text>("Label", fileButton.gameObject);

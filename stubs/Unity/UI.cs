@@ -23,6 +23,10 @@ namespace UnityEngine.Events
             m_persistent.Add((target, target.GetType().GetMethod(methodName)));
         }
 
+        public int GetPersistentEventCount() { return m_persistent.Count; }
+        public Object GetPersistentTarget(int index) { return (Object)m_persistent[index].target; }
+        public string GetPersistentMethodName(int index) { return m_persistent[index].method.Name; }
+
         protected void InvokePersistent(object[] args)
         {
             foreach (var (target, method) in m_persistent.ToList())
@@ -35,6 +39,10 @@ namespace UnityEngine.Events
             copy.m_persistent = m_persistent.Select(p => (map.TryGetValue(p.target, out object t) ? t : p.target, p.method)).ToList();
             return copy;
         }
+    }
+
+    public class UnityEvent : UnityEventBase
+    {
     }
 
     public class UnityEvent<T0> : UnityEventBase
@@ -88,6 +96,8 @@ namespace UnityEngine.UI
 
     public class Button : Selectable
     {
+        public class ButtonClickedEvent : UnityEvent { }
+        public ButtonClickedEvent onClick = new ButtonClickedEvent();
     }
 
     public class InputField : Selectable
