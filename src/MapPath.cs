@@ -275,8 +275,8 @@ public class MapPath
    {
       ClearPath();
       Debug.Log("map string =" + loadStr);
-      // Empty entries are skipped, so an empty string loads an empty path.
-      string[] pointStrs = loadStr.Split(new char[]  { ';'}, StringSplitOptions.RemoveEmptyEntries);
+      // Empty entries and line breaks are skipped, so an empty string or saved file loads an empty path.
+      string[] pointStrs = loadStr.Split(new char[]  { ';', '\n', '\r'}, StringSplitOptions.RemoveEmptyEntries);
       for (int i = 0; i < pointStrs.Length; i++)
       {            
          string[] point = pointStrs[i].Split(new char[]  { '^'});

@@ -41,6 +41,11 @@ public class RouteTests : AppTest
         Do("Controller btnLoadPath", Path.Combine(DataPath, "walk.pat") + " fileSelected True", "FileSelector(Clone) btnOKPressed");
         Assert.Equal(4, App.ManualPath.PointCount);
         Assert.Equal("walk", App.ManualPath.m_filename);
+
+        Do("Controller btnClearPath", "Controller btnSavePath", "InBoxText = empty", "InBox(Clone) OnClickOk");
+        Do("Controller btnLoadPath", Path.Combine(DataPath, "empty.pat") + " fileSelected True", "FileSelector(Clone) btnOKPressed");
+        Assert.Equal(0, App.ManualPath.PointCount);
+        Assert.Null(GameObject.Find("FileSelector(Clone)"));
     }
 
     [Fact]
