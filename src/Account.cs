@@ -195,7 +195,7 @@ public class Account : MonoBehaviour {
     public void login(){
          
         Debug.Log("logging in");
-        string url = "http://www.evravel.example/sec/login.aspx?username=" + UserName + "&password=" + GetMd5Hash(Password)+"&device="+SystemInfo.deviceUniqueIdentifier;
+        string url = "http://www.evravel.example/sec/login.aspx?username=" + Uri.EscapeDataString(UserName) + "&password=" + GetMd5Hash(Password)+"&device="+SystemInfo.deviceUniqueIdentifier;
         m_request = WebRequest.Create( url ) as HttpWebRequest;
         var noCachePolicy = new HttpRequestCachePolicy( HttpRequestCacheLevel.NoCacheNoStore );
         m_request.CachePolicy = noCachePolicy;
@@ -232,9 +232,9 @@ public class Account : MonoBehaviour {
                             m_session_id = int.Parse(resps[1]);
 
                             Balance = int.Parse(resps[2]);
-                            m_updateTiles = true;
 
                             m_boughtTiles.TilesString = resps[3];
+                            m_updateTiles = true;
 
                             m_lastSynced = DateTime.Now;
                             m_loggedIn = true;
@@ -244,10 +244,10 @@ public class Account : MonoBehaviour {
                                 m_feedback = "Login Success^Logged in";
                             }
                         } else if (resps[0] == "Fail") {
-                            ClearSetup();
                             if (!m_autoLogin) {
                                 m_feedback = "Login Failed^" + resps[1];
                             }
+                            ClearSetup();
                         } else {
                             if (!m_autoLogin) {
                                 m_feedback = "Login Failed^Connection Timed Out";
@@ -276,6 +276,7 @@ public class Account : MonoBehaviour {
         if (timedOut) {
             m_loggingIn = false;
             m_request = null;
+            ((HttpWebRequest)state).Abort();
             if (!m_autoLogin) {
                 m_feedback = "Login Failed^Connection Timed Out";
             }
@@ -290,7 +291,7 @@ public class Account : MonoBehaviour {
         m_password = password;
         m_emailAddress = email;
         m_registerBox.gameObject.SetActive(false);
-        string url = "http://www.evravel.example/sec/register.aspx?username=" + username + "&password=" + GetMd5Hash(Password) + "&email="+email+"&device="+ SystemInfo.deviceUniqueIdentifier + "&platform=A";
+        string url = "http://www.evravel.example/sec/register.aspx?username=" + Uri.EscapeDataString(username) + "&password=" + GetMd5Hash(Password) + "&email="+Uri.EscapeDataString(email)+"&device="+ SystemInfo.deviceUniqueIdentifier + "&platform=A";
         m_request = WebRequest.Create(url) as HttpWebRequest;
         var noCachePolicy = new HttpRequestCachePolicy(HttpRequestCacheLevel.NoCacheNoStore);
         m_request.CachePolicy = noCachePolicy;
@@ -323,8 +324,8 @@ public class Account : MonoBehaviour {
                             m_session_id = int.Parse(resps[1]);
                             m_lastSynced = DateTime.Now;
                             m_loggedIn = true;
-                            m_feedback = "Account created successfully. Do you want to buy some Tokens to spend on map tiles?";
                             m_haveRegistered = true;
+                            m_feedback = "Account created successfully. Do you want to buy some Tokens to spend on map tiles?";
                             m_hasLoggedIn = true;
                         } else if (resps[0] == "Fail") {
                             ClearSetup();
@@ -354,6 +355,7 @@ public class Account : MonoBehaviour {
         if (timedOut) {
             m_loggingIn = false;
             m_request = null;
+            ((HttpWebRequest)state).Abort();
             m_saveRequired = true;
             m_feedback = "Account Create Failed^Connection Timed Out";
 
@@ -648,9 +650,9 @@ public class Account : MonoBehaviour {
                         m_lastSynced = DateTime.Now;
 
 
+                        m_haveBoughtTokens = true;
                         m_feedback = "Successfully bought <color=#ffff80ff>" + getShortName(sku.title) + 
                             "</color>.\n Balance is now "+calcTilesBalance(false)+".\n Do you want to buy some map tiles now?";
-                        m_haveBoughtTokens = true;
 
                         m_controller.m_purchaseHandler.enqueueConsumption(sku.productId);
                     }
@@ -718,8 +720,8 @@ public class Account : MonoBehaviour {
                         m_lastSynced = DateTime.Now;
 
 
-                        m_feedback = "Successfully upgraded to premium, restart the app to enjoy new features";
                         m_haveBoughtPremium = true;
+                        m_feedback = "Successfully upgraded to premium, restart the app to enjoy new features";
                     }
                     else if (resps[0] == "Fail")
                     {

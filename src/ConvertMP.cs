@@ -208,9 +208,9 @@ public class ConvertMP
             double x = int.Parse(gridref.Substring(0, gridref.Length / 2));
             double y = int.Parse(gridref.Substring(gridref.Length / 2));
 
-            // A 4-digit reference is exact to 1 km, a 6-digit one to 100 m and an 8-digit one to
-            // 10 m. Half the precision is added so the point lands at the centre of that square. A
-            // 10-digit reference is left unchanged.
+            // A 2-digit reference is exact to 10 km, a 4-digit one to 1 km, a 6-digit one to 100 m
+            // and an 8-digit one to 10 m. Half the precision is added so the point lands at the
+            // centre of that square. A 10-digit reference is left unchanged.
             switch (gridref.Length)
             {
                 case 6: // metres
@@ -225,6 +225,13 @@ public class ConvertMP
                     y = y * 10.0;
                     x += 5.0;
                     y += 5.0;
+
+                    break;
+                case 2: // tens of kilometres
+                    x = x * 10000.0;
+                    y = y * 10000.0;
+                    x += 5000.0;
+                    y += 5000.0;
 
                     break;
                 case 4: // kilometres

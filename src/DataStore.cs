@@ -359,8 +359,8 @@ public class DataStore
             PlayerPrefs.SetInt("usecache", m_useCache ? 1 : 0);
             PlayerPrefs.SetInt("lowpower", m_lowpower ? 1 : 0);
             PlayerPrefs.SetInt("tracingRoute", m_tracingRoute ? 1 : 0);
-            // Dates are stored with ToString() and read back with DateTime.Parse, so both depend
-            // on the same culture settings.
+            // Dates are stored with ToString() and read back with DateTime.TryParse, so both depend
+            // on the same culture settings; a date that no longer parses reads as DateTime.MinValue.
             PlayerPrefs.SetString("lastPointAdded", m_lastPointAdded.ToString());
             PlayerPrefs.SetInt("tracepathtotal", m_tracePathTotal);
 
@@ -439,9 +439,9 @@ public class DataStore
 
             m_currentCacheSize = PlayerPrefs.GetInt("cachesize", 0);
 
-            m_lastPointAdded = DateTime.Parse(PlayerPrefs.GetString("lastPointAdded", DateTime.MinValue.ToString()));
+            DateTime.TryParse(PlayerPrefs.GetString("lastPointAdded", DateTime.MinValue.ToString()), out m_lastPointAdded);
 
-            m_sessionTime = DateTime.Parse(PlayerPrefs.GetString("sessiontime", DateTime.MinValue.ToString()));
+            DateTime.TryParse(PlayerPrefs.GetString("sessiontime", DateTime.MinValue.ToString()), out m_sessionTime);
 
             m_useFiltering = PlayerPrefs.GetInt("UseFiltering", 1) == 1;
 

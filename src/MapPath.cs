@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Xml;
 using Vectrosity;
@@ -43,7 +44,7 @@ public class MapPath
         m_mapPoints = new List<MapPoint>();
         for (int i = 0; i < mapPoints.Length; i++)
         {
-            points.Add(mapPoints[i].Vec3);
+            points.Add(mapPoints[i].Vec3 / Controller.GLOBAL_SCALE);
             m_mapPoints.Add(mapPoints[i]);
         }
         m_line = new VectorLine(name, points, width, LineType.Continuous, Joins.Weld);
@@ -212,7 +213,7 @@ public class MapPath
                 case "trkpt":
                     string latStr = xmlreader.GetAttribute("lat");
                     string lonStr = xmlreader.GetAttribute("lon");
-                    MapPoint newPoint = ConvertMP.getMapPointFromLonLat(new LonLat(double.Parse(lonStr), double.Parse(latStr)));
+                    MapPoint newPoint = ConvertMP.getMapPointFromLonLat(new LonLat(double.Parse(lonStr, CultureInfo.InvariantCulture), double.Parse(latStr, CultureInfo.InvariantCulture)));
                     // AddPoint applies the 20-unit spacing filter to imported points too.
                     AddPoint(newPoint);
                     break;
@@ -267,8 +268,9 @@ public class MapPath
       // later saves.
       m_filename = Path.GetFileNameWithoutExtension(filename);
       StreamReader reader = new StreamReader(filename, false);
-      loadFromString(reader.ReadToEnd());
+      string loadStr = reader.ReadToEnd();
       reader.Close();
+      loadFromString(loadStr);
    }
 
    internal void loadFromString(string loadStr)

@@ -192,7 +192,7 @@ public class MapTile
 			try
 			{
 				HttpWebRequest request = (HttpWebRequest)asyncResult.AsyncState;
-				HttpWebResponse response = (HttpWebResponse)request.EndGetResponse(asyncResult);
+				using HttpWebResponse response = (HttpWebResponse)request.EndGetResponse(asyncResult);
 
 				if (response != null)
 				{
@@ -237,7 +237,7 @@ public class MapTile
 					}
 					else
 						Debug.Log("unhandled response statuscode " + err.StatusCode);
-
+					err.Close();
 				}
 				switch (status)
 				{
@@ -274,17 +274,17 @@ public class MapTile
 
 
 
-		// Skipped when abortRequest has already cleared the request, so threadcreated is lowered
-		// once per request.
-		if (m_request != null)
+		// Skipped when abortRequest has already cleared the request, or a new request has taken its
+		// place, so threadcreated is lowered once per request.
+		if (Interlocked.CompareExchange(ref m_request, null, (HttpWebRequest)asyncResult.AsyncState) == asyncResult.AsyncState)
 		{
-			m_request = null;
 			Controller.threadcreated--;
 		}
 	}
 
 	/// <summary>
-	/// Read may return fewer bytes than asked for, so it loops until length bytes are in.
+	/// Read may return fewer bytes than asked for, so it loops until length bytes are in. A stream
+	/// that ends before then throws, and the tile is retried.
 	/// </summary>
 	private void ReadBuffer(Stream stream, byte[] buffer, int length)
 	{
@@ -294,6 +294,8 @@ public class MapTile
 		do
 		{
 			int read = stream.Read(buffer, total, charsRead - total);
+			if (read == 0)
+				throw new EndOfStreamException("response ended after " + total + " of " + charsRead + " bytes");
 			total += read;
 		}
 		while (total < charsRead);
@@ -443,6 +445,8 @@ public class MapTile
 					bool firsttime = false;
 					if (m_texture == null || m_texture.width != size)
 					{
+						if (m_texture != null)
+							GameObject.Destroy(m_texture);
 						m_texture = new Texture2D(size, size);
 						firsttime = true;
 					}
@@ -546,8 +550,8 @@ public class MapTile
 	}
 
 	/// <summary>
-	/// Can run from a timer, the main thread or Destroy. The field is cleared before Abort, so the
-	/// cancel callback does not lower threadcreated a second time.
+	/// Can run from a timer, the main thread or Destroy. The field is taken and cleared in one step
+	/// before Abort, so the cancel callback does not lower threadcreated a second time.
 	/// </summary>
 	private void abortRequest(string section)
 	{
@@ -563,10 +567,9 @@ public class MapTile
 			m_handle = null;
 
 		}
-		if(m_request != null)
+		var tmp = Interlocked.Exchange(ref m_request, null);
+		if(tmp != null)
 		{
-			var tmp = m_request;
-			m_request = null;
 			Debug.Log("aborted " + section);
 			try
 			{

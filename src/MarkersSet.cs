@@ -88,7 +88,7 @@ internal class MarkersSet
 		for (int i = 0; i < m_markers.Count; i++)
 		{
 			GameObject.Destroy(m_markers[i]);
-			if (m_controller.ActiveMarker == m_markers[i])
+			if (m_controller.ActiveMarker == m_markers[i].GetComponent<Marker>())
 				m_controller.ActiveMarker = null;
 		}
 			
@@ -136,9 +136,9 @@ internal class MarkersSet
 	{
 		StreamReader reader = new StreamReader(filename);
 		string saveString = reader.ReadToEnd();
+		reader.Close();
 
 		MarkersSet set = loadFromString(controller, saveString);
-		reader.Close();
 		return set;
 	}
 

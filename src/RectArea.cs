@@ -140,13 +140,13 @@ public class RectArea
 		{
 			// All rectangles that start at the current x are added before those that end there are
 			// removed.
-			while (rix < rulen && orderX2L[rix].xMin == current)
+			while (rix < rulen && (int)orderX2L[rix].xMin == current)
 			{
 				add_rec(orderX2L[rix], list);
 				rix++;
 			}
 
-			while (lix < rulen && orderR2L[lix].xMax == current)
+			while (lix < rulen && (int)orderR2L[lix].xMax == current)
 			{
 				remove_rec(orderR2L[lix], list);
 				lix++;

@@ -31,13 +31,17 @@ public class AccountTests : AppTest
     public void RegisterCreatesTheAccountAndOffersTokensOrSaysTheNameIsTaken()
     {
         string user = NewUser();
-        Register(user);
+        Register(user + "&co");
         Assert.Equal("Account created successfully. Do you want to buy some Tokens to spend on map tiles?", Shown("Confirm(Clone)"));
         Assert.True(Account.LoggedIn);
         Do("Confirm(Clone) btnYesClick");
         Assert.Equal("tokens_20", GameObject.Find("tokens_20").GetComponent<FileSelectButton>().m_Label.text);
 
+        // The '&' is sent as part of the name, so the plain name is still free.
         Do("FileSelector(Clone) btnCancelPressed", "Controller btnLogout");
+        Register(user);
+        Assert.NotNull(GameObject.Find("Confirm(Clone)"));
+        Do("Confirm(Clone) btnNoClick", "Controller btnLogout");
         Register(user);
         Assert.Equal("Account Create Failed", Shown("Title"));
         Assert.Equal("User name already taken", Shown("Message"));

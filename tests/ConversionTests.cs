@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
 
@@ -16,6 +17,7 @@ public class ConversionTests
     }
 
     [Theory]
+    [InlineData("NS 5 6", 255000, 665000)]
     [InlineData("NS 57 66", 257500, 666500)]
     [InlineData("NS 574 664", 257450, 666450)]
     [InlineData("ns 5743 6644", 257435, 666445)]
@@ -56,11 +58,14 @@ public class ConversionTests
     [InlineData(new float[] { 0, 0, 2, 2, 0, 0, 2, 2 }, 4)]
     [InlineData(new float[] { 0, 0, 1, 1, 5, 5, 2, 2 }, 5)]
     [InlineData(new float[] { 0, 0, 2, 1, 2, 0, 2, 1, 1, 0, 2, 3 }, 8)]
-    public void RectAreaMergesContainedEqualDisjointAndTouchingRects(float[] coords, int area)
+    [InlineData(new float[] { 0.5f, 0, 2, 1 }, 2)]
+    public async Task RectAreaMergesContainedEqualDisjointTouchingAndFractionalRects(float[] coords, int area)
     {
         List<Rect> rects = new List<Rect>();
         for (int i = 0; i < coords.Length; i += 4)
             rects.Add(new Rect(coords[i], coords[i + 1], coords[i + 2], coords[i + 3]));
-        Assert.Equal(area, RectArea.findarea(rects));
+        Task<int> found = Task.Run(() => RectArea.findarea(rects));
+        Assert.Same(found, await Task.WhenAny(found, Task.Delay(5000)));
+        Assert.Equal(area, await found);
     }
 }

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -65,7 +66,11 @@ public class PathTests
         File.WriteAllText(file, "<gpx><rte><rtept lat=\"55.87\" lon=\"-4.28\"/><rtept lat=\"55.87001\" lon=\"-4.28\"/></rte>"
             + "<trk><trkseg><trkpt lat=\"55.88\" lon=\"-4.28\"><ele>10</ele></trkpt></trkseg></trk></gpx>");
         MapPath path = Path(0, 0, 500, 500);
-        path.loadGPX(file);
+        // GPX numbers always use '.', whatever the phone's language.
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try { path.loadGPX(file); }
+        finally { CultureInfo.CurrentCulture = culture; }
         File.Delete(file);
 
         Assert.Equal(2, path.PointCount);

@@ -9,6 +9,9 @@ public class SettingsTests : AppTest
     {
         Do("Controller btnZoomOut", "press Controller 360 640", "drag Controller 560 640", "release Controller");
         Assert.False(App.Locked);
+        // A date saved under other language settings no longer parses; the settings after it still load.
+        PlayerPrefs.SetString("lastPointAdded", new System.DateTime(2026, 1, 13).ToString(new System.Globalization.CultureInfo("de-DE")));
+        PlayerPrefs.Save();
         Start();
         Assert.Equal(10, Store.DesiredZoom);
         Assert.Equal(257188, App.CurrentScreenPosition.x);
