@@ -198,8 +198,8 @@ public class ConvertMP
             // The first letter picks a 500 km square and the second letter a 100 km square within
             // it, counted from the false origin. Example: "NN" gives targetx 2 and targety 7.
             double targetx = (idx1 - 2) % 5 * 5 + (idx2 % 5);
-            double targety = 19 - System.Math.Floor(((float)(idx1 / 5.0))) *
-              5 - System.Math.Floor(((float)(idx2 / 5.0)));
+            double targety = 19 - System.Math.Floor(idx1 / 5.0) *
+              5 - System.Math.Floor(idx2 / 5.0);
 
             // What remains is an even-length run of digits. The first half is the easting and the
             // second half the northing.
@@ -247,7 +247,7 @@ public class ConvertMP
             y = y + targety * 100000; // northing
             return new MapPoint(x, y);
         }
-        catch (Exception e)
+        catch (Exception)
         {
 
         }
@@ -279,10 +279,9 @@ public class ConvertMP
             return string.Empty;
         }
 
-        int firstIdx = (int)(19 - letY - ((19 - letY) % 5) + System.Math.Floor((((float)(letX + 10)) / 5)));
+        int firstIdx = (int)(19 - letY - ((19 - letY) % 5) + System.Math.Floor((letX + 10) / 5));
         int secondIdx = (int)(((19 - letY) * 5) % 25 + letX % 5);
 
-        string firstLetter = alphabet.Substring(firstIdx, 1);
         string firstAndSecondLetter = alphabet.Substring(firstIdx, 1) + alphabet.Substring(secondIdx, 1);
 
         string xval = string.Empty + (int)System.Math.Floor((x % 100000));
@@ -316,10 +315,9 @@ public class ConvertMP
             return string.Empty;
         }
 
-        int firstIdx = (int)(19 - letY - ((19 - letY) % 5) + System.Math.Floor((((float)(letX + 10)) / 5)));
+        int firstIdx = (int)(19 - letY - ((19 - letY) % 5) + System.Math.Floor((letX + 10) / 5));
         int secondIdx = (int)(((19 - letY) * 5) % 25 + letX % 5);
 
-        string firstLetter = alphabet.Substring(firstIdx, 1);
         string firstAndSecondLetter = alphabet.Substring(firstIdx, 1) + alphabet.Substring(secondIdx, 1);
 
         return firstAndSecondLetter;

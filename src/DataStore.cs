@@ -335,8 +335,8 @@ public class DataStore
             PlayerPrefs.SetInt("disablelocation", m_DisableLocation ? 1 : 0);
             PlayerPrefs.SetInt("networkonly", m_NetworkOnly ? 1 : 0);
             PlayerPrefs.SetInt("usecustom", m_UseCustom ? 1 : 0);
-            PlayerPrefs.SetFloat("storedlocationx", (float)storedLocation.x);
-            PlayerPrefs.SetFloat("storedlocationy", (float)storedLocation.y);
+            PlayerPrefs.SetFloat("storedlocationx", storedLocation.x);
+            PlayerPrefs.SetFloat("storedlocationy", storedLocation.y);
             PlayerPrefs.SetString("userid", m_userid);
             PlayerPrefs.SetFloat("DesiredZoom", m_desiredZoom);
 
@@ -385,8 +385,8 @@ public class DataStore
     public void saveLocation()
     {
         // save the values to prefs
-        PlayerPrefs.SetFloat("storedlocationx", (float)storedLocation.x);
-        PlayerPrefs.SetFloat("storedlocationy", (float)storedLocation.y);
+        PlayerPrefs.SetFloat("storedlocationx", storedLocation.x);
+        PlayerPrefs.SetFloat("storedlocationy", storedLocation.y);
         PlayerPrefs.Save();
     }
 

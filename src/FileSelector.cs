@@ -47,7 +47,7 @@ public class FileSelector : MonoBehaviour
         
         for(int i=0; i< filenames.Count; i++)
         {
-            GameObject thisBtn = Instantiate(m_btnTemplate) as GameObject;
+            GameObject thisBtn = Instantiate(m_btnTemplate);
 
             thisBtn.transform.SetParent(m_grid.transform,false);
 

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using Random = UnityEngine.Random;
 
 public class InfoPanel : MonoBehaviour
 {
@@ -23,11 +22,9 @@ public class InfoPanel : MonoBehaviour
         // Rebuilds the text at most about once a second instead of every frame.
         if (Time.time - m_lastUpdate > 1 && m_controller.m_LocationController != null)
         {
-            string latitude = "Unknown";
-            string longitude = "Unknown";
             // F4 gives four decimal places, e.g. 55.87 shows as 55.8700.
-            latitude = m_controller.m_LocationController.m_latitude.ToString("F4");
-            longitude = m_controller.m_LocationController.m_longitude.ToString("F4");
+            string latitude = m_controller.m_LocationController.m_latitude.ToString("F4");
+            string longitude = m_controller.m_LocationController.m_longitude.ToString("F4");
 
 
             string info = "Latitude:" + latitude + "\nLongitude:" + longitude;

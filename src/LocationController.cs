@@ -59,7 +59,7 @@ public class LocationController : MonoBehaviour
                 {
                     m_altitude = m_CurrentLocation.altitude;
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
 
                 }

@@ -5,7 +5,6 @@ using System.IO;
 using System.Xml;
 using Vectrosity;
 using UnityEngine;
-using Random = UnityEngine.Random;
 
 /// <summary>
 /// A route as map points plus the Vectrosity line that draws them; AddPoint, undo and ClearPath

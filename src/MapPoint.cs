@@ -2,7 +2,6 @@ using System;
 
 
 using UnityEngine;
-using Random = UnityEngine.Random;
 
 /// <summary>
 /// A position in planar map coordinates; distances are straight-line in the same units.

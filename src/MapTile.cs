@@ -288,17 +288,16 @@ public class MapTile
 	/// </summary>
 	private void ReadBuffer(Stream stream, byte[] buffer, int length)
 	{
-		int charsRead = length;
 		int total = 0;
 
 		do
 		{
-			int read = stream.Read(buffer, total, charsRead - total);
+			int read = stream.Read(buffer, total, length - total);
 			if (read == 0)
-				throw new EndOfStreamException("response ended after " + total + " of " + charsRead + " bytes");
+				throw new EndOfStreamException("response ended after " + total + " of " + length + " bytes");
 			total += read;
 		}
-		while (total < charsRead);
+		while (total < length);
 	}
 
 	/// <summary>
@@ -469,7 +468,7 @@ public class MapTile
 					{
 						MeshRenderer meshRenderer = m_gameObject.GetComponent<MeshRenderer>();
 						m_material = meshRenderer.material;
-						m_material.mainTexture = m_texture; ;
+						m_material.mainTexture = m_texture;
 						m_oldRemderQueue = 2000;
 					}
 					// The quad is centred half a tile from its corner. Example: x=1000, scale 2.5,

@@ -62,7 +62,7 @@ public class Marker : MonoBehaviour, IPointerUpHandler, IPointerDownHandler, IDr
 				posx = (m_labelBack.rectTransform.rect.width / 2) - 12;
 			m_labelBack.transform.localPosition = new Vector3(posx, m_labelBack.transform.localPosition.y);
 			tmppos.z = 0;
-			tmppos.x -= Screen.width / 2; ;
+			tmppos.x -= Screen.width / 2;
 			tmppos.y -= Screen.height / 2;
 			// Turns screen pixels into reference UI units. Portrait scales by width and landscape
 			// by height, and the result is moved down by half the reference height.

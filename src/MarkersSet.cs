@@ -122,7 +122,7 @@ internal class MarkersSet
 	/// </summary>
 	internal string getSaveString()
 	{
-		string saveStr = ((Sprite)m_icon.sprite).name + "^" + m_fileName;
+		string saveStr = m_icon.sprite.name + "^" + m_fileName;
 		for (int i = 0; i < m_markers.Count; i++)
 		{
 			var marker = m_markers[i].GetComponent<Marker>();

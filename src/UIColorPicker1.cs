@@ -26,10 +26,9 @@ public class UIColorPicker1 : MonoBehaviour, IPointerDownHandler, IDragHandler {
 		{
 			if (mValue != value)
 			{
-				Color old = mValue;
 				mValue = value;
 				col = value;
-				if (old != mValue) OnChange.Invoke(mValue);
+				OnChange.Invoke(mValue);
 			}
 		}
 	}
