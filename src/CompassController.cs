@@ -43,7 +43,7 @@ public class CompassController : MonoBehaviour {
         int count = 0;
         for (int x = 0; x < arr.Length; x++)
         {
-            float heading = arr[x]*2 * Mathf.PI / 360;
+            float heading = arr[x] * Mathf.Deg2Rad;
             sumSin += Mathf.Sin(heading);
             sumCos += Mathf.Cos(heading);
             count++;
@@ -53,7 +53,7 @@ public class CompassController : MonoBehaviour {
         {
 
             float angle = Mathf.Atan2(sumSin / count, sumCos / count);
-            vector = angle * 360 / (2 * Mathf.PI);
+            vector = angle * Mathf.Rad2Deg;
             if (vector < 0)
             {
                 vector += 360;

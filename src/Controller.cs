@@ -166,7 +166,7 @@ public class Controller : MonoBehaviour, IPointerDownHandler, IDragHandler, IPoi
     /// <summary>The corners of the tiles of the current layer that the screen shows.</summary>
     List<Vector2> visibleTiles(int span)
     {
-        float angle = CompassLocked ? m_CompassController.m_heading / Mathf.Rad2Deg : 0;
+        float angle = CompassLocked ? m_CompassController.m_heading * Mathf.Deg2Rad : 0;
         float cos = Mathf.Abs(Mathf.Cos(angle)), sin = Mathf.Abs(Mathf.Sin(angle));
         float halfWidth = (cos * Screen.width + sin * Screen.height) * m_dataStore.DesiredZoom / 2;
         float halfHeight = (sin * Screen.width + cos * Screen.height) * m_dataStore.DesiredZoom / 2;
