@@ -428,10 +428,10 @@ public class Account : MonoBehaviour {
 
     private void createMsgBoxDialog(string message)
     {
-        string[] buttons = message.Split('^');
+        string[] titleAndText = message.Split('^');
         GameObject box = Instantiate(m_msgBoxTemplate);
         MsgBox mb = box.GetComponent<MsgBox>();
-        mb.setup(GameObject.Find("Canvas"), buttons[0], buttons[1]);
+        mb.setup(GameObject.Find("Canvas"), titleAndText[0], titleAndText[1]);
     }
 
     internal void submitTrolley()

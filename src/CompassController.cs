@@ -32,12 +32,12 @@ public class CompassController : MonoBehaviour {
         {
             m_dataPos = 0;
         }
-        m_heading = getAvarageBearing(m_data);
+        m_heading = getAverageBearing(m_data);
 
   
     }
 
-    public static float getAvarageBearing(float[] arr) {
+    public static float getAverageBearing(float[] arr) {
         float sumSin = 0;
         float sumCos = 0;
         int count = 0;
@@ -48,15 +48,15 @@ public class CompassController : MonoBehaviour {
             sumCos += Mathf.Cos(heading);
             count++;
         }
-        float vector = 0;
+        float bearing = 0;
         if (count > 0)
         {
 
             float angle = Mathf.Atan2(sumSin / count, sumCos / count);
-            vector = angle * Mathf.Rad2Deg;
-            if (vector < 0)
+            bearing = angle * Mathf.Rad2Deg;
+            if (bearing < 0)
             {
-                vector += 360;
+                bearing += 360;
             }
 
 
@@ -64,9 +64,9 @@ public class CompassController : MonoBehaviour {
         }
         
         if (Application.isEditor) {
-            vector = 180;
+            bearing = 180;
         }
-        return vector;
+        return bearing;
     }
 
 }

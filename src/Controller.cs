@@ -69,7 +69,7 @@ public class Controller : MonoBehaviour, IPointerDownHandler, IDragHandler, IPoi
         get { return m_dataStore == null ? null : m_dataStore.ManualPath; }
     }
 
-    public bool TracingRoot
+    public bool TracingRoute
     {
         get { return m_dataStore.TracingRoute; }
     }
@@ -442,7 +442,7 @@ public class Controller : MonoBehaviour, IPointerDownHandler, IDragHandler, IPoi
         createFileSelector(dataFiles("*.pat", "*.gpx"), delegate (string filename)
         {
             if (filename.EndsWith(".gpx", StringComparison.OrdinalIgnoreCase))
-                m_dataStore.loadGPXtoManaulPath(filename);
+                m_dataStore.loadGPXtoManualPath(filename);
             else
                 m_dataStore.loadManualPath(filename);
         }, true, "Load Path");

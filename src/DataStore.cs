@@ -500,7 +500,7 @@ public class DataStore
         SavePathToPrefs();
     }
 
-    public void loadGPXtoManaulPath(string filepath)
+    public void loadGPXtoManualPath(string filepath)
     {
         m_manualPath.loadGPX(filepath);
         // A path imported from GPX has no saved filename.

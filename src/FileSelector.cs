@@ -55,20 +55,20 @@ public class FileSelector : MonoBehaviour
             FileSelectButton fsb = thisBtn.GetComponent<FileSelectButton>();
             fsb.m_selector = this;
 
-            String fileThing = filenames[i];
+            String label = filenames[i];
             //remove path
-            int idx = fileThing.LastIndexOfAny(new char[2] { '\\', '/' });
+            int idx = label.LastIndexOfAny(new char[2] { '\\', '/' });
             if (idx >= 0)
             {
-                fileThing = fileThing.Substring(idx + 1);
+                label = label.Substring(idx + 1);
             }
             //remove extension
-            if ((removeExtension) && (fileThing.IndexOf(".")>0))
+            if ((removeExtension) && (label.IndexOf(".")>0))
             {
-                fileThing = fileThing.Substring(0, fileThing.LastIndexOf("."));
+                label = label.Substring(0, label.LastIndexOf("."));
             }
             
-            fsb.m_Label.text = fileThing;
+            fsb.m_Label.text = label;
             thisBtn.name = filenames[i];
         }
 

@@ -59,7 +59,7 @@ public class InfoPanel : MonoBehaviour
                 float pathLength = m_controller.TracePath.getLength();
                 string lengthStr = ConvertMP.getDistanceStr(pathLength, m_controller.CurrentDataStore.Metric);
                 info += "\n\nTraced Path Length: \t" + lengthStr;
-                if (m_controller.TracingRoot)
+                if (m_controller.TracingRoute)
                 {
                 }
             }

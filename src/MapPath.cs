@@ -86,8 +86,8 @@ public class MapPath
        if (m_mapPoints.Count == 0)
            return false;
        Vector2 dist = m_mapPoints[m_mapPoints.Count - 1].Vec - checkPoint.Vec;
-       float dit = dist.magnitude;
-       return dit < tolerance;
+       float distance = dist.magnitude;
+       return distance < tolerance;
        
    }
 
@@ -101,10 +101,10 @@ public class MapPath
         for (int i = 0; i < m_mapPoints.Count; i++)
         {
             Vector2 dist = m_mapPoints[i].Vec - checkPoint.Vec;
-            float dit = dist.magnitude;
-            if (dit < min)
+            float distance = dist.magnitude;
+            if (distance < min)
             {
-                min = dit;
+                min = distance;
                 minIndex = i;
             }
         }
@@ -190,13 +190,13 @@ public class MapPath
         // Clearing first makes the file replace the path instead of extending it.
         ClearPath();
         StreamReader reader = new StreamReader(filepath);
-        string File = reader.ReadToEnd();
+        string text = reader.ReadToEnd();
         reader.Close();
 
         XmlReaderSettings settings = new XmlReaderSettings();
         // With no resolver, external DTDs and entities are not fetched.
         settings.XmlResolver = null;
-        XmlReader xmlreader = XmlReader.Create(new StringReader(File), settings);
+        XmlReader xmlreader = XmlReader.Create(new StringReader(text), settings);
         while (xmlreader.Read())
         {
             var nodeType = xmlreader.NodeType;
@@ -237,28 +237,28 @@ public class MapPath
    internal void savePath(String filename)
    {
       m_filename = filename;
-      String sava_string = getSaveString();
+      String saveString = getSaveString();
       // Saved as name.pat in persistent data, overwriting any file of that name.
       StreamWriter writer = new StreamWriter(Application.persistentDataPath + "/" + filename + ".pat", false);
-      writer.WriteLine(sava_string);
+      writer.WriteLine(saveString);
       writer.Close();
 
    }
 
    internal string getSaveString()
    {
-      String sava_string = string.Empty;
+      String saveString = string.Empty;
       for (int i = 0; i < m_mapPoints.Count; i++)
       {
          // Format is x^y pairs joined by ';', e.g. two points give "1.5^2;3^4".
-         sava_string += ";" + m_mapPoints[i].x + "^" + m_mapPoints[i].y;
+         saveString += ";" + m_mapPoints[i].x + "^" + m_mapPoints[i].y;
       }
-      if (sava_string.Length > 0)
+      if (saveString.Length > 0)
       {
          // Drops the ';' put before the first pair; an empty path gives an empty string.
-         sava_string = sava_string.Substring(1);
+         saveString = saveString.Substring(1);
       }
-      return sava_string;
+      return saveString;
    }
 
    internal void loadPath(string filename)

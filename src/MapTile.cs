@@ -36,7 +36,7 @@ public class MapTile
 	private bool m_downloadOnly = false;
 	private Material m_material;
 	private Texture2D m_texture;
-	private int m_oldRemderQueue;
+	private int m_oldRenderQueue;
 	private string m_savePath;
 	private string m_oldSavePath;
 	private string m_saveFile;
@@ -402,9 +402,9 @@ public class MapTile
 				// The tile at the current level is drawn 100 above the base queue; other levels
 				// are offset by their level difference.
 				if (currentlevel == m_level)
-					m_material.renderQueue = m_oldRemderQueue + 100;
+					m_material.renderQueue = m_oldRenderQueue + 100;
 				else
-					m_material.renderQueue = m_oldRemderQueue + (currentlevel - m_level);
+					m_material.renderQueue = m_oldRenderQueue + (currentlevel - m_level);
 			}
 
 			if (completed == false)
@@ -469,7 +469,7 @@ public class MapTile
 						MeshRenderer meshRenderer = m_gameObject.GetComponent<MeshRenderer>();
 						m_material = meshRenderer.material;
 						m_material.mainTexture = m_texture;
-						m_oldRemderQueue = 2000;
+						m_oldRenderQueue = 2000;
 					}
 					// The quad is centred half a tile from its corner. Example: x=1000, scale 2.5,
 					// size 200 gives a centre of 1250 before GLOBAL_SCALE.
@@ -566,13 +566,13 @@ public class MapTile
 			m_handle = null;
 
 		}
-		var tmp = Interlocked.Exchange(ref m_request, null);
-		if(tmp != null)
+		var request = Interlocked.Exchange(ref m_request, null);
+		if(request != null)
 		{
 			Debug.Log("aborted " + section);
 			try
 			{
-				tmp.Abort();
+				request.Abort();
 			}
 			catch(Exception )	
 			{

@@ -52,24 +52,24 @@ public class Marker : MonoBehaviour, IPointerUpHandler, IPointerDownHandler, IDr
 	{
 		if (m_controller != null)
 		{
-			Vector3 tmppos = m_controller.m_3DCamera.WorldToScreenPoint(new Vector3(m_srcMapPoint.x / Controller.GLOBAL_SCALE, m_srcMapPoint.y / Controller.GLOBAL_SCALE, 0));
+			Vector3 screenPos = m_controller.m_3DCamera.WorldToScreenPoint(new Vector3(m_srcMapPoint.x / Controller.GLOBAL_SCALE, m_srcMapPoint.y / Controller.GLOBAL_SCALE, 0));
 			// Holds the label's horizontal offset within half its width, less a 12-unit margin, so
 			// the label stays over the pin.
-			float posx = (Screen.width / 2) - tmppos.x;
+			float posx = (Screen.width / 2) - screenPos.x;
 			if (posx < -(m_labelBack.rectTransform.rect.width / 2) + 12)
 				posx = -(m_labelBack.rectTransform.rect.width / 2) + 12;
 			if (posx > (m_labelBack.rectTransform.rect.width / 2) - 12)
 				posx = (m_labelBack.rectTransform.rect.width / 2) - 12;
 			m_labelBack.transform.localPosition = new Vector3(posx, m_labelBack.transform.localPosition.y);
-			tmppos.z = 0;
-			tmppos.x -= Screen.width / 2;
-			tmppos.y -= Screen.height / 2;
+			screenPos.z = 0;
+			screenPos.x -= Screen.width / 2;
+			screenPos.y -= Screen.height / 2;
 			// Turns screen pixels into reference UI units. Portrait scales by width and landscape
 			// by height, and the result is moved down by half the reference height.
 			if (m_controller.m_portrait)
-				transform.localPosition = tmppos * Controller.m_scaledWidth / Screen.width - Controller.m_refHeight / 2 * Vector3.up;
+				transform.localPosition = screenPos * Controller.m_scaledWidth / Screen.width - Controller.m_refHeight / 2 * Vector3.up;
 			else
-				transform.localPosition = tmppos * Controller.m_scaledWidth / Screen.height - Controller.m_refHeight / 2 * Vector3.up;
+				transform.localPosition = screenPos * Controller.m_scaledWidth / Screen.height - Controller.m_refHeight / 2 * Vector3.up;
 			if (m_selected)
 			{
 				m_lblDistance.text = m_srcMapPoint.getDistanceString(m_controller.m_LocationController.m_currentMapPoint, m_controller.CurrentDataStore.Metric);
@@ -133,8 +133,8 @@ public class Marker : MonoBehaviour, IPointerUpHandler, IPointerDownHandler, IDr
 		// Turns the pointer movement in pixels into map units. With the compass locked, the view
 		// is rotated by the heading, so the movement is turned by it as well.
 		Vector3 diff = Input.mousePosition - m_lastDragPos;
-		Vector3 tmp = m_controller.ScreenSizeInWorldUnits;
-		Vector2 d = new Vector2(diff.x * tmp.x * Controller.GLOBAL_SCALE / Screen.width, diff.y * tmp.y * Controller.GLOBAL_SCALE / Screen.height);
+		Vector3 screenSize = m_controller.ScreenSizeInWorldUnits;
+		Vector2 d = new Vector2(diff.x * screenSize.x * Controller.GLOBAL_SCALE / Screen.width, diff.y * screenSize.y * Controller.GLOBAL_SCALE / Screen.height);
 		if(m_controller.CompassLocked)
 			d = (Quaternion.AngleAxis(m_controller.m_CompassController.m_heading, Vector3.forward) * d);
 

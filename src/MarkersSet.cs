@@ -62,11 +62,11 @@ internal class MarkersSet
 
 	public Marker AddMarker(MapPoint mapPoint, string label)
 	{
-		GameObject tmp = GameObject.Instantiate(m_controller.m_markerTemplate);
-		tmp.transform.SetParent(m_controller.m_markersRoot.transform, false);
-		Marker retval = tmp.GetComponent<Marker>();
+		GameObject obj = GameObject.Instantiate(m_controller.m_markerTemplate);
+		obj.transform.SetParent(m_controller.m_markersRoot.transform, false);
+		Marker retval = obj.GetComponent<Marker>();
 		retval.setup(mapPoint, label, m_icon, m_controller);
-		m_markers.Add(tmp);
+		m_markers.Add(obj);
 		return retval;
 	}
 
@@ -110,8 +110,8 @@ internal class MarkersSet
 	{
 		StreamWriter writer = new StreamWriter(Application.persistentDataPath + "/" + filename + ".mar", false);
 		m_fileName = filename;
-		string tmp = getSaveString();
-		writer.Write(tmp);
+		string saveStr = getSaveString();
+		writer.Write(saveStr);
 
 		writer.Close();
 	}
@@ -145,21 +145,21 @@ internal class MarkersSet
 	internal static MarkersSet loadFromString(Controller controller, string str)
 	{
 		// Line breaks are taken as separators too, so files edited by hand still load. Empty
-		// entries are dropped, so leftParts[0] is the header.
-		String[] leftParts = str.Split(new char[] { ';', '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries);
+		// entries are dropped, so entries[0] is the header.
+		String[] entries = str.Split(new char[] { ';', '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries);
 		string name = string.Empty;
-		string[] split = leftParts[0].Split(new char[] { '^' });
+		string[] split = entries[0].Split(new char[] { '^' });
 		string iconName = split[0];
 		if (split.Length > 1)
 			name = split[1];
 
 		MarkersSet set = new MarkersSet(controller, controller.getIcon(iconName));
-		for (int j = 1; j < leftParts.Length; j++)
+		for (int j = 1; j < entries.Length; j++)
 		{
-			string[] rightParts = leftParts[j].Split(new char[] { '^' });
+			string[] fields = entries[j].Split(new char[] { '^' });
 			// Numbers are parsed with the current culture, which is also what getSaveString uses
 			// when writing them.
-			set.AddMarker(new MapPoint(float.Parse(rightParts[1]), float.Parse(rightParts[2])), rightParts[0]);
+			set.AddMarker(new MapPoint(float.Parse(fields[1]), float.Parse(fields[2])), fields[0]);
 		}
 		set.FileName = name;
 		return set;

@@ -72,22 +72,22 @@ public class RectArea
 	/// Total y length covered by the active rectangles, with overlaps merged. Example: [0,5] and
 	/// [3,8] give 8.
 	/// </summary>
-	static int vert_dist(List<Rect> aset)
+	static int vert_dist(List<Rect> active)
 	{
-		int count = aset.Count;
+		int count = active.Count;
 		int total = 0;
 		int start, end;
 		int i=0;
 
 		while (i < count)
 		{
-			start = (int)aset[i].yMin;
-			end = (int)aset[i].yMax;
+			start = (int)active[i].yMin;
+			end = (int)active[i].yMax;
 
-			while (i < count && aset[i].yMin <= end)
+			while (i < count && active[i].yMin <= end)
 			{
-				if (aset[i].yMax > end)
-					end = (int)aset[i].yMax;
+				if (active[i].yMax > end)
+					end = (int)active[i].yMax;
 				i++;
 			}
 
@@ -99,13 +99,13 @@ public class RectArea
 
 
 	// lower for xmin
-	static int mycomp1(Rect a, Rect b)
+	static int compareXMin(Rect a, Rect b)
 	{
 		return a.xMin < b.xMin ? -1 : 1;
 	}
 
 	// lower for xmax
-	static int mycomp2(Rect a, Rect b)
+	static int compareXMax(Rect a, Rect b)
 	{
 		return a.xMax < b.xMax ? -1 : 1;
 	}
@@ -119,49 +119,49 @@ public class RectArea
 		if (rects.Count == 0)
 			return 0;
 
-		List<Rect> orderX2L = new List<Rect>();
-		List<Rect> orderR2L = new List<Rect>();
+		List<Rect> byXMin = new List<Rect>();
+		List<Rect> byXMax = new List<Rect>();
 
-		orderX2L.AddRange(rects);
-		orderR2L.AddRange(rects);
-		orderX2L.Sort(mycomp1);
-		orderR2L.Sort(mycomp2);
+		byXMin.AddRange(rects);
+		byXMax.AddRange(rects);
+		byXMin.Sort(compareXMin);
+		byXMax.Sort(compareXMax);
 
 		List<Rect> list = new List<Rect>();
 
-		int rulen = rects.Count;
+		int count = rects.Count;
 		int total = 0;
-		int current = (int)orderX2L[0].xMin;
+		int current = (int)byXMin[0].xMin;
 		int next = 0;
-		int lix = 0;
-		int rix = 0;
+		int removed = 0;
+		int added = 0;
 
-		while (lix < rulen)
+		while (removed < count)
 		{
 			// All rectangles that start at the current x are added before those that end there are
 			// removed.
-			while (rix < rulen && (int)orderX2L[rix].xMin == current)
+			while (added < count && (int)byXMin[added].xMin == current)
 			{
-				add_rec(orderX2L[rix], list);
-				rix++;
+				add_rec(byXMin[added], list);
+				added++;
 			}
 
-			while (lix < rulen && (int)orderR2L[lix].xMax == current)
+			while (removed < count && (int)byXMax[removed].xMax == current)
 			{
-				remove_rec(orderR2L[lix], list);
-				lix++;
+				remove_rec(byXMax[removed], list);
+				removed++;
 			}
 
-			if (rix < rulen && lix < rulen)
+			if (added < count && removed < count)
 			{
-				if (orderX2L[rix].xMin <= orderR2L[lix].xMax)
-					next = (int)orderX2L[rix].xMin;
+				if (byXMin[added].xMin <= byXMax[removed].xMax)
+					next = (int)byXMin[added].xMin;
 				else
-					next = (int)orderR2L[lix].xMax;
+					next = (int)byXMax[removed].xMax;
 			}
-			else if (lix < rulen)
+			else if (removed < count)
 			{
-				next = (int)orderR2L[lix].xMax;
+				next = (int)byXMax[removed].xMax;
 			}
 
 			int dx = next - current;
