@@ -14,6 +14,6 @@ public class FileSelectButton : MonoBehaviour
     public void fileSelected(bool selected)
     {
         // The toggle state is ignored. Each change reports this entry's name.
-        m_selector.toggleSelected((gameObject.name));
+        m_selector.toggleSelected(gameObject.name);
     }
 }

@@ -33,9 +33,9 @@ public class UIColorPicker1 : MonoBehaviour, IPointerDownHandler, IDragHandler {
 		}
 	}
 	Color GetColor () {
-		Canvas _c = GameObject.Find("Canvas").GetComponent<Canvas>();
+		Canvas canvas = GameObject.Find("Canvas").GetComponent<Canvas>();
 		Vector2 localpos;
-		RectTransformUtility.ScreenPointToLocalPointInRectangle(colorSpectrum.transform as RectTransform, Input.mousePosition, _c.worldCamera, out localpos);
+		RectTransformUtility.ScreenPointToLocalPointInRectangle(colorSpectrum.transform as RectTransform, Input.mousePosition, canvas.worldCamera, out localpos);
 		Rect r = (colorSpectrum.transform as RectTransform).rect;
 
 		thumb.rectTransform.anchoredPosition = localpos;
