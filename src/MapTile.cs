@@ -577,7 +577,6 @@ public class MapTile
 			catch(Exception )	
 			{
 			}
-			m_request = null;
 
 			Controller.threadcreated--;
 
