@@ -440,18 +440,7 @@ public class Account : MonoBehaviour {
         string url = "http://www.evravel.example/sec/BuyTiles.aspx";
         m_request = WebRequest.Create(url) as HttpWebRequest;
         m_request.Method = "POST";
-        string rects = string.Empty;
-        for (int count = 0; count < m_tempTiles.Rects.Count; count++)
-        {
-            rects += "," + Mathf.FloorToInt(m_tempTiles.Rects[count].min.x);
-            rects += "," + Mathf.FloorToInt(m_tempTiles.Rects[count].min.y);
-            rects += "," + Mathf.FloorToInt(m_tempTiles.Rects[count].width);
-            rects += "," + Mathf.FloorToInt(m_tempTiles.Rects[count].height);
-        }
-        if (rects.Length > 0)
-        {
-            rects = rects.Substring(1);
-        }
+        string rects = m_tempTiles.TilesString;
         string str =
         m_userName + '^' +
         m_session_id + '^' +
