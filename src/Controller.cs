@@ -54,6 +54,12 @@ public class Controller : MonoBehaviour, IPointerDownHandler, IDragHandler, IPoi
     MapPoint m_editingPoint;
     Vector2 m_lastPointer;
 
+    /// <summary>At most four tile requests run at a time; more tiles wait as pending.</summary>
+    static bool DownloadLimitReached
+    {
+        get { return threadcreated >= 4; }
+    }
+
     public DataStore CurrentDataStore
     {
         get { return m_dataStore; }
@@ -199,12 +205,12 @@ public class Controller : MonoBehaviour, IPointerDownHandler, IDragHandler, IPoi
         foreach (Vector2 v in visible)
         {
             if (!m_tiles.Exists(t => t.Equals(v.x, v.y, layer)))
-                m_tiles.Add(new MapTile(m_tilesRoot, m_tileTemplate, (int)v.x, (int)v.y, layer, level, threadcreated >= 4, m_dataStore.UseFiltering, keepStr(v.x, v.y, span), false));
+                m_tiles.Add(new MapTile(m_tilesRoot, m_tileTemplate, (int)v.x, (int)v.y, layer, level, DownloadLimitReached, m_dataStore.UseFiltering, keepStr(v.x, v.y, span), false));
         }
         for (int i = m_tiles.Count - 1; i >= 0; i--)
         {
             MapTile tile = m_tiles[i];
-            if (!visible.Exists(v => tile.Equals(v.x, v.y, layer)) || !tile.update(level, threadcreated >= 4))
+            if (!visible.Exists(v => tile.Equals(v.x, v.y, layer)) || !tile.update(level, DownloadLimitReached))
             {
                 tile.Destroy();
                 m_tiles.RemoveAt(i);
@@ -224,9 +230,9 @@ public class Controller : MonoBehaviour, IPointerDownHandler, IDragHandler, IPoi
             foreach (Rect r in m_account.BoughtTiles.Rects)
                 foreach (Vector2 v in tilesOver(new Rect(r.x * 1000, r.y * 1000, r.width * 1000, r.height * 1000), span))
                     if (!m_prefetchTiles.Exists(t => t.Equals(v.x, v.y, layer)))
-                        m_prefetchTiles.Add(new MapTile(m_tilesRoot, m_tileTemplate, (int)v.x, (int)v.y, layer, level, threadcreated >= 4, m_dataStore.UseFiltering, "bought/", true));
+                        m_prefetchTiles.Add(new MapTile(m_tilesRoot, m_tileTemplate, (int)v.x, (int)v.y, layer, level, DownloadLimitReached, m_dataStore.UseFiltering, "bought/", true));
         }
-        m_prefetchTiles.RemoveAll(t => !t.update(level, threadcreated >= 4));
+        m_prefetchTiles.RemoveAll(t => !t.update(level, DownloadLimitReached));
     }
 
     MapPoint screenToMap(Vector2 screenPoint)
